@@ -1,0 +1,90 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Threading;
+using System.Threading.Tasks;
+using log4net;
+using NVIDIA.UpdateService.Backend;
+
+namespace NVIDIA.UpdateService.Ops
+{
+    public class OpsManager : IOpsManager
+    {
+        /// <summary>
+        /// Retrieve type for logging purpose.
+        /// </summary>
+        private static readonly ILog Logger =
+            LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
+
+        private static readonly string VisualOpsManifestFileName = @"manifest.xml";
+
+        private readonly NativeMethodAccessor _nativeMethod;
+
+        public OpsManager(NativeMethodAccessor method)
+        {
+            _nativeMethod = method;
+        }
+
+        public Task<string> LocateVopsManifest(string applicationIdentifier, CancellationToken cts)
+        {
+            var tcs = new TaskCompletionSource<string>();
+            Task loader = Task.Factory.StartNew(
+                () =>
+                    {
+                        // The event is never signalled, so WaitOne only serves as a one-second
+                        // sleep between polls.
+                        var delay = new AutoResetEvent(false);
+                        var status = GetVisualOpsStatus(applicationIdentifier);
+                        // Polls until the status leaves NotReady or cancellation is requested; a
+                        // failed native call keeps NotReady, so polling continues.
+                        while (!cts.IsCancellationRequested && (status == VopsStatus.NotReady))
+                        {
+                            status = GetVisualOpsStatus(applicationIdentifier);
+                            delay.WaitOne(1000);
+                        }
+
+                        string path = string.Empty;
+                        if (status == VopsStatus.Ready)
+                        {
+                            path = Path.Combine(GetVisualOpsPath(applicationIdentifier), VisualOpsManifestFileName);
+                        }
+
+                        // Cancellation or any status other than Ready completes the task with an
+                        // empty string rather than cancelling it.
+                        tcs.SetResult(path);
+                    }
+                , cts);
+
+            return tcs.Task;
+        }
+
+        private VopsStatus GetVisualOpsStatus(string applicationIdentifier)
+        {
+            var apiAsFunction = _nativeMethod.Load<NativeMethodSignature.VOPS_GetStatus>();
+            var status = VopsStatus.NotReady;
+            var ret = apiAsFunction(applicationIdentifier, out status);
+            if (ret != ReturnCode.Ok)
+            {
+                Logger.WarnFormat("Failed to read visual ops status, {0}", ret);
+            }
+            return status;
+        }
+
+        private string GetVisualOpsPath(string applicationIdentifier)
+        {
+            var apiAsFunction = _nativeMethod.Load<NativeMethodSignature.VOPS_GetPath>();
+            IntPtr path = IntPtr.Zero;
+            var ret = apiAsFunction(applicationIdentifier, out path);
+            if ((ret != ReturnCode.Ok) || (path == IntPtr.Zero))
+            {
+                Logger.WarnFormat("Failed to get visual ops manifest path, {0}", ret);
+                return string.Empty;
+            }
+
+            // The backend returns a UTF-16 string pointer; it is copied into a managed string
+            // here.
+            return Marshal.PtrToStringUni(path);
+        }
+    }
+}

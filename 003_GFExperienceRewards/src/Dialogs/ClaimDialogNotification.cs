@@ -1,0 +1,18 @@
+namespace GFExperience.Rewards.Dialogs
+{
+    using Touchstone.Infrastructure.Dialogs;
+    using Touchstone.Infrastructure.Documents;
+
+    /// <summary>
+    /// Uses ClaimRewardDialogView; the constructor signature must stay (builder, button) because
+    /// BuildNotification creates it by reflection.
+    /// </summary>
+    internal sealed class ClaimDialogNotification : RewardsDialogNotificationBase
+    {
+        public ClaimDialogNotification(IFlowDocumentBuilder documentBuilder,
+            MessageBoxButtonType button = MessageBoxButtonType.Ok)
+            : base("ClaimRewardDialogView", documentBuilder, button)
+        {
+        }
+    }
+}
