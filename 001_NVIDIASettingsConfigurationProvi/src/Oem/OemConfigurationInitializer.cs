@@ -287,7 +287,7 @@ namespace NVIDIA.Settings.ConfigurationProvider.Oem
              * We are performing this operation, as we are clearing the OEM settings from the registry, 
              * which means if snapshot key is set, we need to re establish those configuration manually. This restablishing task is perfromed here.
              */
-            var allSnapShotData = configMap.Where(x => x.Value == null || clearedType.Contains(x.Value.Type)).ToDictionary(s => s.Key, s => s.Value);
+            var allSnapShotData = configMap.Where(x => x.Value == null || clearedType.Contains(x.Value.Type, StringComparer.OrdinalIgnoreCase)).ToDictionary(s => s.Key, s => s.Value);
             // Entries with a null value are restored along with the entries of the cleared types.
             OemConfiguration.TryUpdate(allSnapShotData);
 

@@ -31,7 +31,7 @@ namespace NVIDIA.Settings.ConfigurationProvider.Oem.Configuration
         /// </summary>
         /// <param name="valueToUpdate">key and value entry</param>
         /// <param name="forceUpdateNewValue">forceUpdateValues for new overridden entries</param>
-        public virtual void TryUpdate(IDictionary<string, OemConfigValue> valueToUpdate, bool forceUpdateNewValue)
+        public virtual void TryUpdate(IDictionary<string, OemConfigValue> valueToUpdate, bool forceUpdateNewValue = false)
         {
             //create path if it doesn't exist
             Initialize(this.ValueConfigFilePath);
@@ -187,9 +187,9 @@ namespace NVIDIA.Settings.ConfigurationProvider.Oem.Configuration
             }
 
             // Null values and those of other types are kept; for example, clearing "overrideUser"
-            // keeps entries typed snapshot or untyped. Type comparison is case-sensitive.
+            // keeps entries typed snapshot or untyped. Types are compared ignoring case, as the command line arrives lower-cased.
             var nonUserKeys =
-                settings.Where(x => x.Value == null || x.Value.Type != type)
+                settings.Where(x => x.Value == null || !string.Equals(x.Value.Type, type, StringComparison.OrdinalIgnoreCase))
                     .ToDictionary(x => x.Key, x => x.Value);
 
             // The file no longer exists at this point, so TryUpdate simply writes the filtered
