@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 using log4net;
 using NVIDIA.UpdateService.Backend;
 
@@ -49,6 +52,15 @@ namespace NVIDIA.UpdateService.Analytics
         ErrorGameCannotBeOptimized = 65,
         ErrorShadowPlayDisconnect = 66,
         ErrorShieldConnection = 67,
+        MonetizationRewardsClaim = 70,
+        RewardsDataGrid = 71,
+        OpenRewardsPage = 72,
+        ReadMoreRewardsPage = 73,
+        TermsDocument = 74,
+        Terms = 75,
+        ClaimCode = 76,
+        ClaimCodeRetrieval = 77,
+        ClaimCodeNotFound = 78,
         Default = 1000,
     }
 
@@ -81,5 +93,102 @@ namespace NVIDIA.UpdateService.Analytics
         void CollectElementsPresentationInformation(ContentType contentType, int seconds, string url = null);
 
         void SendCollectedInformation();
+    }
+
+    /// <summary>
+    /// Collects what the user clicked and was shown, per content type, and hands it to the backend.
+    /// </summary>
+    public sealed class TargetedContent : ITargetedContent
+    {
+        private static readonly ILog Logger = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
+
+        private readonly NativeMethodAccessor _nativeMethod;
+
+        private readonly object _syncRoot = new object();
+
+        /// <summary>
+        /// Click counts per content type and clicked URL or element name.
+        /// </summary>
+        private readonly IDictionary<Tuple<ContentType, string>, int> _clicks = new Dictionary<Tuple<ContentType, string>, int>();
+
+        private readonly IDictionary<ContentType, TargetedContentPresentationInfo> _presentations = new Dictionary<ContentType, TargetedContentPresentationInfo>();
+
+        public TargetedContent(NativeMethodAccessor methods)
+        {
+            _nativeMethod = methods;
+        }
+
+        public void CollectInitiatedInstallation(string url, bool isSelfUpdate = false)
+        {
+            CollectElementClick(isSelfUpdate ? ContentType.InitiatedSelfInstall : ContentType.InitiateDriverInstall, url);
+        }
+
+        public void CollectSuccessfulInstallation(string url, bool isSelfUpdate = false)
+        {
+            CollectElementClick(isSelfUpdate ? ContentType.SuccessfulSelfInstall : ContentType.SuccessfulDriverInstall, url);
+        }
+
+        public void CollectCancelledDriverInstallation(string url)
+        {
+            CollectElementClick(ContentType.CancelledDriverInstall, url);
+        }
+
+        public void CollectElementClick(ContentType contentType, string elementName = null)
+        {
+            var key = Tuple.Create(contentType, elementName);
+            lock (_syncRoot)
+            {
+                int clicks;
+                _clicks.TryGetValue(key, out clicks);
+                _clicks[key] = clicks + 1;
+            }
+        }
+
+        public void CollectElementsPresentationInformation(ContentType contentType, int seconds, string url = null)
+        {
+            lock (_syncRoot)
+            {
+                TargetedContentPresentationInfo presentation;
+                _presentations.TryGetValue(contentType, out presentation);
+                presentation.Id = (int)contentType;
+                presentation.TotalSeconds += seconds;
+                presentation.TotalCount++;
+                _presentations[contentType] = presentation;
+            }
+        }
+
+        /// <summary>
+        /// Sends what was collected since the last call, then starts afresh.
+        /// </summary>
+        public void SendCollectedInformation()
+        {
+            TargetedContentClickInfo[] clicks;
+            TargetedContentPresentationInfo[] presentations;
+            lock (_syncRoot)
+            {
+                clicks = _clicks.Select(x => new TargetedContentClickInfo { Id = (int)x.Key.Item1, TotalClicks = x.Value, ClickedUrl = x.Key.Item2 }).ToArray();
+                presentations = _presentations.Values.ToArray();
+                _clicks.Clear();
+                _presentations.Clear();
+            }
+
+            if (clicks.Any())
+            {
+                LogFailure(_nativeMethod.Load<NativeMethodSignature.SendTargetedContentClickInfo>()(clicks, clicks.Length));
+            }
+
+            if (presentations.Any())
+            {
+                LogFailure(_nativeMethod.Load<NativeMethodSignature.SendTargetedContentPresentationInfo>()(presentations, presentations.Length));
+            }
+        }
+
+        private static void LogFailure(ReturnCode retCode)
+        {
+            if (retCode != ReturnCode.Ok)
+            {
+                Logger.WarnFormat("Failed to send targeted content information, {0}", retCode);
+            }
+        }
     }
 }

@@ -269,6 +269,21 @@ namespace NVIDIA.UpdateService.Hardware
 
         public event EventHandler PropertyRefreshed;
 
+        public string GetSignedGpuId(SigningPayload payload)
+        {
+            var apiAsFunction = _nativeMethod.Load<NativeMethodSignature.GetSignedGpuId>();
+
+            IntPtr signedGpuId;
+            var retCode = apiAsFunction(payload.SignMode, payload.PublicKey, payload.Nonce, payload.ClientVersion, payload.DriverVersion, out signedGpuId);
+            if ((retCode != ReturnCode.Ok) || (signedGpuId == IntPtr.Zero))
+            {
+                Logger.WarnFormat("Not able to sign the primary gpu id, {0}", retCode);
+                return string.Empty;
+            }
+
+            return Marshal.PtrToStringUni(signedGpuId);
+        }
+
         private IList<GpuAttribute> RetrieveRawAttributesList()
         {
             IList<GpuAttribute> receivedAttributes = new List<GpuAttribute>();
@@ -300,8 +315,8 @@ namespace NVIDIA.UpdateService.Hardware
                     GpuAttribute;
 
                 // Advances by one marshalled struct size per element, assuming the backend returns
-                // a contiguous array. The cast to int truncates pointers above 32 bits.
-                ptr = new IntPtr((int) ptr + GpuAttributeSize);
+                // a contiguous array.
+                ptr = IntPtr.Add(ptr, GpuAttributeSize);
 
                 if (item != null)
                 {

@@ -45,6 +45,12 @@ namespace NVIDIA.UpdateService.Hardware
 		void RefreshCachedProperties();
 
 		/// <summary>
+		/// Returns the primary GPU's id signed by the backend for the given payload, or an empty
+		/// string when the backend cannot sign it.
+		/// </summary>
+		string GetSignedGpuId(SigningPayload payload);
+
+		/// <summary>
 		/// Requests that any listeners initialize themselves using properties recently
 		/// gathered from the hardware reader.
 		/// </summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Runtime.InteropServices;
@@ -24,6 +25,47 @@ namespace NVIDIA.UpdateService.Ops
         public OpsManager(NativeMethodAccessor method)
         {
             _nativeMethod = method;
+        }
+
+        public Task ScanApplications(IProgress<bool> completedProgress = null)
+        {
+            return Task.Factory.StartNew(
+                () =>
+                    {
+                        var apiAsFunction = _nativeMethod.Load<NativeMethodSignature.VOPS_ScanApplications>();
+                        var ret = apiAsFunction();
+                        if (ret != ReturnCode.Ok)
+                        {
+                            Logger.WarnFormat("Failed to scan applications, {0}", ret);
+                        }
+
+                        if (completedProgress != null)
+                        {
+                            completedProgress.Report(ret == ReturnCode.Ok);
+                        }
+                    });
+        }
+
+        /// <summary>
+        /// Completes with the application identifiers of the last scan, as an IList of strings;
+        /// empty when the backend cannot list them.
+        /// </summary>
+        public Task<object> GetScannedApplicationList()
+        {
+            return Task.Factory.StartNew<object>(
+                () =>
+                    {
+                        var apiAsFunction = _nativeMethod.Load<NativeMethodSignature.VOPS_GetScannedApplicationList>();
+                        IntPtr list;
+                        var ret = apiAsFunction(out list);
+                        if (ret != ReturnCode.Ok)
+                        {
+                            Logger.WarnFormat("Failed to read scanned application list, {0}", ret);
+                            return new List<string>();
+                        }
+
+                        return NativeMethodSignature.ReadLines(list);
+                    });
         }
 
         public Task<string> LocateVopsManifest(string applicationIdentifier, CancellationToken cts)

@@ -1,12 +1,17 @@
 using System;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
+using log4net;
 using NVIDIA.UpdateService.Backend;
 
 namespace NVIDIA.UpdateService.Updates
 {
     public class UpdatesChecker : IUpdatesChecker
     {
+        private static readonly ILog Logger =
+            LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
+
         private readonly NativeMethodSignature.CheckUpdatesNow _checkUpdates;
 
         private Task _scanningTask;
@@ -16,16 +21,13 @@ namespace NVIDIA.UpdateService.Updates
         public Task ScanApplicationWithCheckUpdatesAsync(CancellationTokenSource cts = null,
                                                          IProgress<bool> progress = null)
         {
-            // A TaskCompletionSource task is never in the Running state, so this check never
-            // reuses the existing task.
-            if ((_scanningTask != null) && (_scanningTask.Status == TaskStatus.Running))
+            // A scan still under way is returned instead of starting another.
+            if ((_scanningTask != null) && !_scanningTask.IsCompleted)
             {
                 return _scanningTask;
             }
 
-            // The completion source is never completed here, so the returned task stays pending.
-            var tcs = new TaskCompletionSource<bool>();
-            _scanningTask = tcs.Task;
+            _scanningTask = RunCheck(true, cts, progress);
             return _scanningTask;
         }
 
@@ -33,20 +35,49 @@ namespace NVIDIA.UpdateService.Updates
         {
             // A scan in progress takes precedence and its task is returned instead of starting an
             // update check.
-            if ((_scanningTask != null) && (_scanningTask.Status == TaskStatus.Running))
+            if ((_scanningTask != null) && !_scanningTask.IsCompleted)
             {
                 // Scanning is running
                 return _scanningTask;
             }
-            if ((_updatesCheckTask != null) && (_updatesCheckTask.Status == TaskStatus.Running))
+            if ((_updatesCheckTask != null) && !_updatesCheckTask.IsCompleted)
             {
                 // CheckUpdates is running
                 return _updatesCheckTask;
             }
 
-            var tcs = new TaskCompletionSource<bool>();
-            _updatesCheckTask = tcs.Task;
+            _updatesCheckTask = RunCheck(false, cts, progress);
             return _updatesCheckTask;
+        }
+
+        /// <summary>
+        /// Runs the backend's check; the task completes with whether updates are available (false
+        /// when the check failed), after reporting to the progress sink whether the check succeeded.
+        /// A cancelled source cancels the task.
+        /// </summary>
+        private Task<bool> RunCheck(bool scanApplications, CancellationTokenSource cts, IProgress<bool> progress)
+        {
+            var token = cts == null ? CancellationToken.None : cts.Token;
+            return Task.Run(
+                () =>
+                    {
+                        token.ThrowIfCancellationRequested();
+                        DaemonStatus status;
+                        var ret = _checkUpdates(scanApplications, out status);
+                        token.ThrowIfCancellationRequested();
+                        if (ret != ReturnCode.Ok)
+                        {
+                            Logger.WarnFormat("Failed to check updates, {0}", ret);
+                        }
+
+                        if (progress != null)
+                        {
+                            progress.Report(ret == ReturnCode.Ok);
+                        }
+
+                        return (ret == ReturnCode.Ok) && (status == DaemonStatus.STATUS_UPDATE_AVAILABLE);
+                    },
+                token);
         }
 
         public UpdatesChecker(NativeMethodAccessor methods)
