@@ -28,6 +28,7 @@ namespace GFExperience.Rewards.Views
         {
             _logger = logger;
             InitializeComponent();
+            RewardsEntryListPopup.CustomPopupPlacementCallback = RewardsEntryPopupCustomPlacementCallback;
         }
 
         [Import]
