@@ -71,9 +71,7 @@ namespace Parts.Tests.Settings
             var writer = new OemOverriddenValue(path);
             using (var stream = File.Create(path))
             {
-#pragma warning disable SYSLIB0011
                 new BinaryFormatter().Serialize(stream, new List<Version> { new Version(1, 0) });
-#pragma warning restore SYSLIB0011
             }
             var foreign = File.ReadAllBytes(path);
 
