@@ -19,7 +19,7 @@ namespace Parts.Tests.Settings
             };
 
         [Fact]
-        public void ConfigurationFileIsStoredWithTheSnapshotFlag()
+        public void ConfigurationFilesAreStoredWithTheSnapshotFlag()
         {
             var file = Path.Combine(_dir, "oem.xml");
             File.WriteAllText(file, "<settings overrideUser=\"true\"><setting name=\"DownloadDriverUpdate\" value=\"false\" type=\"oem\"/></settings>");
@@ -32,6 +32,10 @@ namespace Parts.Tests.Settings
             Assert.Equal(new OemConfigValue("false", "oem"), stored["DownloadDriverUpdate"]);
             Assert.Equal(new OemConfigValue(true, ConfigType.OverrideUserType), stored["OverrideUser"]);
             Assert.Equal(new OemConfigValue(true), stored[OverriddenConfigurationExtension.SnapShotCreationFlagKey]);
+
+            File.WriteAllText(file, "<settings><setting name=\"DownloadDriverUpdate\" value=\"true\" type=\"oem\"/></settings>");
+            Assert.Equal(ConfigInitStatus.ERROR_SUCCESS, initializer.InitializeConfiguration());
+            Assert.Equal(new OemConfigValue("true", "oem"), Store.Read(initializer.OemConfiguration)["DownloadDriverUpdate"]);
         }
 
         [Theory]

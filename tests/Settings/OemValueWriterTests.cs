@@ -12,7 +12,7 @@ namespace Parts.Tests.Settings
         private readonly string _dir = Store.NewFolder();
 
         [Fact]
-        public void UpdateKeepsSavedValuesUnlessForcedAndSavedNullsAlways()
+        public void UpdateReplacesSavedValuesUnlessToldNotToButSavedNullsStay()
         {
             var writer = Store.Writer(_dir, "values.config");
             writer.TryUpdate(new Dictionary<string, OemConfigValue>
@@ -27,7 +27,7 @@ namespace Parts.Tests.Settings
                 ["A"] = new OemConfigValue("10", "oem"),
                 ["C"] = new OemConfigValue("30", "oem"),
                 ["D"] = new OemConfigValue("40", "oem")
-            });
+            }, false);
             var stored = Store.Read(writer);
             Assert.Equal("1", stored["A"].Value);
             Assert.Equal("2", stored["B"].Value);
@@ -38,7 +38,7 @@ namespace Parts.Tests.Settings
             {
                 ["A"] = new OemConfigValue("10", "oem"),
                 ["C"] = new OemConfigValue("30", "oem")
-            }, true);
+            });
             stored = Store.Read(writer);
             Assert.Equal("10", stored["A"].Value);
             Assert.Null(stored["C"]);

@@ -31,7 +31,7 @@ namespace NVIDIA.Settings.ConfigurationProvider.Oem.Configuration
         /// </summary>
         /// <param name="valueToUpdate">key and value entry</param>
         /// <param name="forceUpdateNewValue">forceUpdateValues for new overridden entries</param>
-        public virtual void TryUpdate(IDictionary<string, OemConfigValue> valueToUpdate, bool forceUpdateNewValue = false)
+        public virtual void TryUpdate(IDictionary<string, OemConfigValue> valueToUpdate, bool forceUpdateNewValue = true)
         {
             //create path if it doesn't exist
             Initialize(this.ValueConfigFilePath);
