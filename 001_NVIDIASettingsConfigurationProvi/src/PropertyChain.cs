@@ -161,9 +161,9 @@ namespace NVIDIA.Settings.ConfigurationProvider
         /// </param>
         public void RemoveReference(IEnumerable<IPropertyReference> references)
         {
-            // Passing a deferred query over ReferenceTable itself would change the collection
-            // while it is enumerated and throw; materialize it first.
-            foreach (var reference in references)
+            // ToList takes a copy first, because the references may be a deferred query over
+            // ReferenceTable, which the loop removes entries from.
+            foreach (var reference in references.ToList())
             {
                 this.RemoveReference(reference);
             }

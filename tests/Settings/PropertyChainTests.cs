@@ -34,7 +34,7 @@ namespace Parts.Tests.Settings
             Assert.Empty(chain.FindReferenceBySource("Source"));
 
             chain.Assign("X").PointsTo("Y");
-            chain.RemoveReference(chain.FindReferenceBySource("X").ToList());
+            chain.RemoveReference(chain.FindReferenceBySource("X"));
             Assert.Empty(chain.FindReferenceByTarget("Y"));
         }
 
