@@ -53,8 +53,7 @@ namespace NVIDIA.Settings.ConfigurationProvider
                     return;
                 }
 
-                // The message says "read", but this is thrown when a write fails.
-                throw new InvalidOperationException("Failed to read value from provider");
+                throw new InvalidOperationException("Failed to write value to provider");
             }
 
             // A name with a read delegate but no write delegate still ends up here.

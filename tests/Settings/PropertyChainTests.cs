@@ -58,7 +58,7 @@ namespace Parts.Tests.Settings
             Assert.False(provider.Contains("B"));
             Assert.Throws<KeyNotFoundException>(() => provider.Read("B"));
             Assert.Throws<KeyNotFoundException>(() => provider.Write("B", 1));
-            Assert.Throws<InvalidOperationException>(() => provider.Write("A", null));
+            Assert.Contains("Failed to write", Assert.Throws<InvalidOperationException>(() => provider.Write("A", null)).Message);
 
             provider.Values.Remove("A");
             Assert.True(provider.Contains("A"));
