@@ -36,10 +36,15 @@ namespace Parts.Tests.UpdateService
             _backend.Write("applications.tsv", "game\t1\t/apps/game");
             using (var cts = new CancellationTokenSource())
             {
-                var locate = new OpsManager(_backend.Load()).LocateVopsManifest("game", cts.Token);
+                var ops = new OpsManager(_backend.Load());
+                var locate = ops.LocateVopsManifest("game", cts.Token);
                 cts.CancelAfter(200);
 
                 Assert.Equal(string.Empty, await locate);
+
+                var alreadyCancelled = ops.LocateVopsManifest("game", cts.Token);
+                Assert.Same(alreadyCancelled, await Task.WhenAny(alreadyCancelled, Task.Delay(3000)));
+                Assert.Equal(string.Empty, await alreadyCancelled);
             }
         }
 

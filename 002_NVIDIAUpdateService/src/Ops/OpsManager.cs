@@ -92,11 +92,11 @@ namespace NVIDIA.UpdateService.Ops
                             path = Path.Combine(GetVisualOpsPath(applicationIdentifier), VisualOpsManifestFileName);
                         }
 
-                        // Cancellation or any status other than Ready completes the task with an
-                        // empty string rather than cancelling it.
+                        // Cancellation, also before the call, only stops the polling: any status
+                        // other than Ready completes the task with an empty string rather than
+                        // cancelling it.
                         tcs.SetResult(path);
-                    }
-                , cts);
+                    });
 
             return tcs.Task;
         }
