@@ -4,6 +4,7 @@ using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 using NVIDIA.UpdateService.Analytics;
+using NVIDIA.UpdateService.Backend;
 using NVIDIA.UpdateService.Ops;
 using NVIDIA.UpdateService.Updates;
 using Xunit;
@@ -46,6 +47,15 @@ namespace Parts.Tests.UpdateService
                 Assert.Same(alreadyCancelled, await Task.WhenAny(alreadyCancelled, Task.Delay(3000)));
                 Assert.Equal(string.Empty, await alreadyCancelled);
             }
+        }
+
+        [Fact]
+        public async Task LocatingFailsWhenTheBackendCallThrows()
+        {
+            var locate = new OpsManager(new NativeMethod()).LocateVopsManifest("game", CancellationToken.None);
+
+            Assert.Same(locate, await Task.WhenAny(locate, Task.Delay(3000)));
+            await Assert.ThrowsAsync<EntryPointNotFoundException>(() => locate);
         }
 
         [Fact]

@@ -97,6 +97,8 @@ namespace NVIDIA.UpdateService.Ops
                         // cancelling it.
                         tcs.SetResult(path);
                     });
+            // A backend call that throws fails the returned task instead of leaving it pending.
+            loader.ContinueWith(t => tcs.SetException(t.Exception.InnerExceptions), TaskContinuationOptions.OnlyOnFaulted);
 
             return tcs.Task;
         }
