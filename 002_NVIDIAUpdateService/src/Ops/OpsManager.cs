@@ -76,7 +76,7 @@ namespace NVIDIA.UpdateService.Ops
                     {
                         // The event is never signalled, so WaitOne only serves as a one-second
                         // sleep between polls.
-                        var delay = new AutoResetEvent(false);
+                        using var delay = new AutoResetEvent(false);
                         var status = GetVisualOpsStatus(applicationIdentifier);
                         // Polls until the status leaves NotReady or cancellation is requested; a
                         // failed native call keeps NotReady, so polling continues.
@@ -89,12 +89,13 @@ namespace NVIDIA.UpdateService.Ops
                         string path = string.Empty;
                         if (status == VopsStatus.Ready)
                         {
-                            path = Path.Combine(GetVisualOpsPath(applicationIdentifier), VisualOpsManifestFileName);
+                            var opsPath = GetVisualOpsPath(applicationIdentifier);
+                            path = opsPath.Length == 0 ? string.Empty : Path.Combine(opsPath, VisualOpsManifestFileName);
                         }
 
                         // Cancellation, also before the call, only stops the polling: any status
-                        // other than Ready completes the task with an empty string rather than
-                        // cancelling it.
+                        // other than Ready, or a Ready one without a folder, completes the task with
+                        // an empty string rather than cancelling it.
                         tcs.SetResult(path);
                     });
             // A backend call that throws fails the returned task instead of leaving it pending.
