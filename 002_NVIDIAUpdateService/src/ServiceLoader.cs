@@ -45,7 +45,8 @@ namespace NVIDIA.UpdateService
                 }
                 else if (File.Exists(AssemblyLocation.AssemblyFileName))
                 {
-                    nativeMethod = LoadAssembly(AssemblyLocation.AssemblyFileName);
+                    // Loaded by the full path of the file found, not by the loader's search order.
+                    nativeMethod = LoadAssembly(Path.GetFullPath(AssemblyLocation.AssemblyFileName));
                     nativeMethod.Initialize();
                     return true;
                 }
