@@ -98,17 +98,19 @@ namespace NVIDIA.UpdateService.Hardware
         {
             // Only the upper bound is checked; a negative index such as the initial -1 primary
             // index falls through to ElementAt, which throws ArgumentOutOfRangeException instead.
-            if (_gpuList.Count - 1 < gpuIdx)
+            // One list is read for both, as a refresh may replace it meanwhile.
+            var gpuList = _gpuList;
+            if (gpuList.Count - 1 < gpuIdx)
             {
                 Logger.WarnFormat(
                     "System does not have number of gpu to lookup given index {0}, number of gpu is {1}", 
                     gpuIdx,
-                    _gpuList.Count);
+                    gpuList.Count);
 
                 throw new IndexOutOfRangeException("System doesn't have gpu to lookup");
             }
 
-            var gpu = _gpuList.ElementAt(gpuIdx);
+            var gpu = gpuList.ElementAt(gpuIdx);
             if (gpu.ContainsKey(attribute))
             {
                 return gpu[attribute];
