@@ -75,5 +75,24 @@ namespace Parts.Tests.Settings
             Assert.Equal("false", user.Values["AutoDownloadDriverUpdates"]);
             Assert.False(snapshot.TryRead(out _));
         }
+
+        [Fact]
+        public void SnapshotPassesOverTargetsThatNoProviderHolds()
+        {
+            var dir = Store.NewFolder();
+            var overrides = Store.Writer(dir, "overridden.config");
+            var snapshot = Store.Writer(dir, "snapshot.config");
+            overrides.TryUpdate(new Dictionary<string, OemConfigValue>
+            {
+                ["DownloadDriverUpdate"] = new OemConfigValue("false", "oem"),
+                [OverriddenConfigurationExtension.SnapShotCreationFlagKey] = new OemConfigValue(true)
+            });
+            var user = new UserProvider(0, ("AutoDownloadDriverUpdates", true));
+
+            new Configurator { SnapShotWriter = snapshot }.Initialize(new IConfigurationProvider[] { user, Store.Customization(overrides) });
+
+            Assert.Equal("false", user.Values["AutoDownloadDriverUpdates"]);
+            Assert.Equal(new OemConfigValue(true, "oem"), Store.Read(snapshot)["DownloadDriverUpdate"]);
+        }
     }
 }

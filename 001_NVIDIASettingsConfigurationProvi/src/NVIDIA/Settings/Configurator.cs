@@ -255,7 +255,7 @@ namespace NVIDIA.Settings {
         /// <summary>
         /// Only providers whose creation flag is boolean true take part; the flag is cleared so the
         /// snapshot is built once. Each vendor key records the current user value of its targets;
-        /// with several targets the last one read wins.
+        /// with several targets the last one read wins, and targets no provider holds are passed over.
         /// </summary>
         private void BuildSnapshotIfRequired(IEnumerable<PropagationProvider> propagators) {
             if (!propagators.Any()) {
@@ -281,6 +281,11 @@ namespace NVIDIA.Settings {
                 foreach (string propagateProperty in provider.PropagateTargetProperties) {
                     IEnumerable<string> targets = customProvider.GetTargets(propagateProperty);
                     foreach (string target in targets) {
+                        // A target that no ordinary provider holds has no user value to record.
+                        if (FindProvider(target) == null) {
+                            continue;
+                        }
+
                         object returnValue = GetValue(target);
                         string typeName = customProvider.ReadConfigType(propagateProperty);
                         snapShot[propagateProperty] = new OemConfigValue(returnValue, typeName);
