@@ -65,7 +65,7 @@ namespace Parts.Tests.Settings
         }
 
         [Fact]
-        public void FilesNotHoldingAConfigurationAreNotReadNorReplaced()
+        public void FilesNotHoldingAConfigurationAreNotReadButAnUpdateReplacesThem()
         {
             var path = Path.Combine(_dir, "values.config");
             var writer = new OemOverriddenValue(path);
@@ -77,12 +77,13 @@ namespace Parts.Tests.Settings
 
             Assert.False(writer.TryRead(out var values));
             Assert.Empty(values);
-            writer.TryUpdate(new Dictionary<string, OemConfigValue> { ["A"] = new OemConfigValue("1") });
             writer.TryClear(ConfigType.Alltype);
             Assert.Equal(foreign, File.ReadAllBytes(path));
 
             File.WriteAllBytes(path, new byte[0]);
             Assert.False(writer.TryRead(out _));
+            writer.TryUpdate(new Dictionary<string, OemConfigValue> { ["A"] = new OemConfigValue("1") });
+            Assert.Equal("1", Store.Read(writer)["A"].Value);
         }
 
         [Fact]

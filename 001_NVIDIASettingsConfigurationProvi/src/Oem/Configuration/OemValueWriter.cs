@@ -53,11 +53,11 @@ namespace NVIDIA.Settings.ConfigurationProvider.Oem.Configuration
                 IDictionary<string, OemConfigValue> savedFormatter;
                 //read binary config into dictionary
                 var readStatus = this.TryRead(out savedFormatter);
-                // An unreadable, empty or foreign file makes the update quit without writing, so
-                // the new values are lost and the old file stays.
+                // An unreadable, empty or foreign file holds nothing to keep, so the incoming
+                // values replace it.
                 if (!readStatus)
                 {
-                    return;
+                    savedFormatter = new Dictionary<string, OemConfigValue>();
                 }
 
                 //make sure if it only retains userkeys
