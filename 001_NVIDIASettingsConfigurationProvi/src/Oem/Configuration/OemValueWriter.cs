@@ -121,7 +121,7 @@ namespace NVIDIA.Settings.ConfigurationProvider.Oem.Configuration
             try
             {
                 using (
-                    var configReader = new FileStream(this.ValueConfigFilePath, FileMode.Open))
+                    var configReader = new FileStream(this.ValueConfigFilePath, FileMode.Open, FileAccess.Read, FileShare.Read))
                 {
                     // A zero-length file is treated as having no data instead of letting
                     // Deserialize throw.
