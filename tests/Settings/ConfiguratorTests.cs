@@ -89,10 +89,13 @@ namespace Parts.Tests.Settings
             });
             var user = new UserProvider(0, ("AutoDownloadDriverUpdates", true));
 
-            new Configurator { SnapShotWriter = snapshot }.Initialize(new IConfigurationProvider[] { user, Store.Customization(overrides) });
+            var configurator = new Configurator { SnapShotWriter = snapshot };
+            configurator.Initialize(new IConfigurationProvider[] { user, Store.Customization(overrides) });
 
             Assert.Equal("false", user.Values["AutoDownloadDriverUpdates"]);
             Assert.Equal(new OemConfigValue(true, "oem"), Store.Read(snapshot)["DownloadDriverUpdate"]);
+            configurator.PromoteOverriddenToUserValue();
+            Assert.False(configurator.IsValueOverridden(() => user.AutoDownloadDriverUpdates));
         }
     }
 }

@@ -168,8 +168,8 @@ namespace NVIDIA.Settings {
         }
 
         /// <summary>
-        /// Copies each vendor value still held by the customization provider into its targets, then
-        /// nulls its snapshot entry. Does nothing without that provider or when the snapshot cannot
+        /// Copies each vendor value still held by the customization provider into the targets some
+        /// provider holds, then nulls its snapshot entry. Does nothing without that provider or when the snapshot cannot
         /// be read.
         /// </summary>
         public void PromoteOverriddenToUserValue() {
@@ -193,6 +193,11 @@ namespace NVIDIA.Settings {
                 object oldValue = customProvider.Read(propagateProperty);
 
                 foreach (string target in targets) {
+                    // A target that no provider holds has no user value to take the vendor value.
+                    if (FindProvider(target) == null) {
+                        continue;
+                    }
+
                     SetValue(target, oldValue);
                 }
 
