@@ -291,6 +291,10 @@ namespace GFExperience.Rewards.ViewModels
                     }
                 })
                 .ObserveOn(_contextScheduler)
+                // A failure is reported and the pipeline subscribes again, so later claims still
+                // open their dialogs.
+                .Do(_ => { }, OnSubscriptionFailure)
+                .Retry()
                 .Subscribe(x =>
                            {
                                // Dialogs are opened on the context scheduler because they create
