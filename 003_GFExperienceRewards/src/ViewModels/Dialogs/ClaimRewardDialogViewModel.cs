@@ -157,10 +157,10 @@ namespace GFExperience.Rewards.ViewModels.Dialogs
             }
 
             // Setting ClaimEntry starts the pipeline, so an Available entry fires the claim
-            // command right here; _clientIp is assigned after this, so that claim reads whatever
-            // _clientIp held before this activation.
-            ClaimEntry = content.RewardEntry;
+            // command right here; _clientIp is assigned first, so that claim sends this
+            // activation's address.
             _clientIp = content.ClientIpAddress;
+            ClaimEntry = content.RewardEntry;
 
             return base.OnContentRegionActivated(context);
         }
