@@ -53,9 +53,9 @@ namespace GFExperience.Rewards.Dialogs
 
         public void Navigate(OpenDialogNotification notification, Action<OpenDialogNotification> callback = null)
         {
-            // The callback argument is ignored; every dialog closes through
+            // Without a callback of the caller's, the dialog closes through
             // DefaultDialogClosedCallback.
-            _interaction.TriggerOpenDialog(notification, DefaultDialogClosedCallback);
+            _interaction.TriggerOpenDialog(notification, callback ?? DefaultDialogClosedCallback);
         }
 
         public string RewardsDocumentationContentPredicate(string source, Regex matchExpression)
