@@ -169,8 +169,8 @@ namespace NVIDIA.Settings {
 
         /// <summary>
         /// Copies each vendor value still held by the customization provider into the targets some
-        /// provider holds, then nulls its snapshot entry. Does nothing without that provider or when the snapshot cannot
-        /// be read.
+        /// provider holds, then nulls its snapshot entry. Does nothing without that provider or
+        /// when the snapshot cannot be read.
         /// </summary>
         public void PromoteOverriddenToUserValue() {
             var customProvider = _configurationProviders.OfType<OemCustomizationProvider>().FirstOrDefault();
@@ -260,7 +260,8 @@ namespace NVIDIA.Settings {
         /// <summary>
         /// Only providers whose creation flag is boolean true take part; the flag is cleared so the
         /// snapshot is built once. Each vendor key records the current user value of its targets;
-        /// with several targets the last one read wins, and targets no provider holds are passed over.
+        /// with several targets the last one read wins, and targets no provider holds are passed
+        /// over.
         /// </summary>
         private void BuildSnapshotIfRequired(IEnumerable<PropagationProvider> propagators) {
             if (!propagators.Any()) {
