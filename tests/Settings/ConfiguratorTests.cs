@@ -9,6 +9,16 @@ namespace Parts.Tests.Settings
 {
     public class ConfiguratorTests
     {
+        /// <summary>An override of DownloadDriverUpdate as the initializer stores it, flagged for a snapshot.</summary>
+        private static void StoreJustAppliedOverride(OemValueWriter overrides)
+        {
+            overrides.TryUpdate(new Dictionary<string, OemConfigValue>
+            {
+                ["DownloadDriverUpdate"] = new OemConfigValue("false", "oem"),
+                [OverriddenConfigurationExtension.SnapShotCreationFlagKey] = new OemConfigValue(true)
+            });
+        }
+
         [Fact]
         public void HighestLevelAnswersAndASecondProviderOfTheSameTypeIsRefused()
         {
@@ -34,11 +44,7 @@ namespace Parts.Tests.Settings
             var dir = Store.NewFolder();
             var overrides = Store.Writer(dir, "overridden.config");
             var snapshot = Store.Writer(dir, "snapshot.config");
-            overrides.TryUpdate(new Dictionary<string, OemConfigValue>
-            {
-                ["DownloadDriverUpdate"] = new OemConfigValue("false", "oem"),
-                [OverriddenConfigurationExtension.SnapShotCreationFlagKey] = new OemConfigValue(true)
-            });
+            StoreJustAppliedOverride(overrides);
             var user = new UserProvider(0, ("AutoDownloadDriverUpdates", true), ("UpdateIncludesGraphicsDriver", true), ("DisplayPopupNotifications", true));
             var oem = Store.Customization(overrides);
             var configurator = new Configurator { SnapShotWriter = snapshot };
@@ -82,11 +88,7 @@ namespace Parts.Tests.Settings
             var dir = Store.NewFolder();
             var overrides = Store.Writer(dir, "overridden.config");
             var snapshot = Store.Writer(dir, "snapshot.config");
-            overrides.TryUpdate(new Dictionary<string, OemConfigValue>
-            {
-                ["DownloadDriverUpdate"] = new OemConfigValue("false", "oem"),
-                [OverriddenConfigurationExtension.SnapShotCreationFlagKey] = new OemConfigValue(true)
-            });
+            StoreJustAppliedOverride(overrides);
             var user = new UserProvider(0, ("AutoDownloadDriverUpdates", true));
 
             var configurator = new Configurator { SnapShotWriter = snapshot };
