@@ -185,7 +185,7 @@ namespace NVIDIA.UpdateService.Analytics
 
         private static void LogFailure(ReturnCode retCode)
         {
-            if (retCode != ReturnCode.Ok)
+            if (retCode != ReturnCode.RETURN_CODE_OK)
             {
                 Logger.WarnFormat("Failed to send targeted content information, {0}", retCode);
             }

@@ -36,7 +36,6 @@ namespace NVIDIA.UpdateService.Backend
 	internal enum ReturnCode
 	{
 		RETURN_CODE_OK = 0,
-		Ok = RETURN_CODE_OK,
 		RETURN_CODE_ERR = 1,
 		RETURN_CODE_NOTINIT = 2,
 		RETURN_CODE_OUTOFMEM = 3,

@@ -277,7 +277,7 @@ namespace NVIDIA.UpdateService.Hardware
 
             IntPtr signedGpuId;
             var retCode = apiAsFunction(payload.SignMode, payload.PublicKey, payload.Nonce, payload.ClientVersion, payload.DriverVersion, out signedGpuId);
-            if ((retCode != ReturnCode.Ok) || (signedGpuId == IntPtr.Zero))
+            if ((retCode != ReturnCode.RETURN_CODE_OK) || (signedGpuId == IntPtr.Zero))
             {
                 Logger.WarnFormat("Not able to sign the primary gpu id, {0}", retCode);
                 return string.Empty;
@@ -297,7 +297,7 @@ namespace NVIDIA.UpdateService.Hardware
             // count starts at -1 and must come back positive; any non-Ok code or a count of zero
             // or less yields an empty list.
             var retCode = apiAsFunction(out ptr, ref count);
-            if ((retCode != ReturnCode.Ok) || (count <= 0))
+            if ((retCode != ReturnCode.RETURN_CODE_OK) || (count <= 0))
             {
                 Logger.WarnFormat(
                     "Not able to read hardware information from backend, {0}, {1}", 

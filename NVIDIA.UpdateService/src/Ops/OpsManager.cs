@@ -34,14 +34,14 @@ namespace NVIDIA.UpdateService.Ops
                     {
                         var apiAsFunction = _nativeMethod.Load<NativeMethodSignature.VOPS_ScanApplications>();
                         var ret = apiAsFunction();
-                        if (ret != ReturnCode.Ok)
+                        if (ret != ReturnCode.RETURN_CODE_OK)
                         {
                             Logger.WarnFormat("Failed to scan applications, {0}", ret);
                         }
 
                         if (completedProgress != null)
                         {
-                            completedProgress.Report(ret == ReturnCode.Ok);
+                            completedProgress.Report(ret == ReturnCode.RETURN_CODE_OK);
                         }
                     });
         }
@@ -58,7 +58,7 @@ namespace NVIDIA.UpdateService.Ops
                         var apiAsFunction = _nativeMethod.Load<NativeMethodSignature.VOPS_GetScannedApplicationList>();
                         IntPtr list;
                         var ret = apiAsFunction(out list);
-                        if (ret != ReturnCode.Ok)
+                        if (ret != ReturnCode.RETURN_CODE_OK)
                         {
                             Logger.WarnFormat("Failed to read scanned application list, {0}", ret);
                             return new List<string>();
@@ -109,7 +109,7 @@ namespace NVIDIA.UpdateService.Ops
             var apiAsFunction = _nativeMethod.Load<NativeMethodSignature.VOPS_GetStatus>();
             var status = VopsStatus.NotReady;
             var ret = apiAsFunction(applicationIdentifier, out status);
-            if (ret != ReturnCode.Ok)
+            if (ret != ReturnCode.RETURN_CODE_OK)
             {
                 Logger.WarnFormat("Failed to read visual ops status, {0}", ret);
             }
@@ -121,7 +121,7 @@ namespace NVIDIA.UpdateService.Ops
             var apiAsFunction = _nativeMethod.Load<NativeMethodSignature.VOPS_GetPath>();
             IntPtr path = IntPtr.Zero;
             var ret = apiAsFunction(applicationIdentifier, out path);
-            if ((ret != ReturnCode.Ok) || (path == IntPtr.Zero))
+            if ((ret != ReturnCode.RETURN_CODE_OK) || (path == IntPtr.Zero))
             {
                 Logger.WarnFormat("Failed to get visual ops manifest path, {0}", ret);
                 return string.Empty;

@@ -65,17 +65,17 @@ namespace NVIDIA.UpdateService.Updates
                         DaemonStatus status;
                         var ret = _checkUpdates(scanApplications, out status);
                         token.ThrowIfCancellationRequested();
-                        if (ret != ReturnCode.Ok)
+                        if (ret != ReturnCode.RETURN_CODE_OK)
                         {
                             Logger.WarnFormat("Failed to check updates, {0}", ret);
                         }
 
                         if (progress != null)
                         {
-                            progress.Report(ret == ReturnCode.Ok);
+                            progress.Report(ret == ReturnCode.RETURN_CODE_OK);
                         }
 
-                        return (ret == ReturnCode.Ok) && (status == DaemonStatus.STATUS_UPDATE_AVAILABLE);
+                        return (ret == ReturnCode.RETURN_CODE_OK) && (status == DaemonStatus.STATUS_UPDATE_AVAILABLE);
                     },
                 token);
         }

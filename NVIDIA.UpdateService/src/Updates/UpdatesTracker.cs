@@ -57,7 +57,7 @@ namespace NVIDIA.UpdateService.Updates
                         var apiAsFunction = _methods.Load<NativeMethodSignature.GetAvailableUpdates>();
                         IntPtr updates;
                         var ret = apiAsFunction(out updates);
-                        if (ret != ReturnCode.Ok)
+                        if (ret != ReturnCode.RETURN_CODE_OK)
                         {
                             Logger.WarnFormat("Failed to read available updates, {0}", ret);
                             updates = IntPtr.Zero;
@@ -65,7 +65,7 @@ namespace NVIDIA.UpdateService.Updates
 
                         if (progress != null)
                         {
-                            progress.Report(ret == ReturnCode.Ok);
+                            progress.Report(ret == ReturnCode.RETURN_CODE_OK);
                         }
 
                         return NativeMethodSignature.ReadLines(updates).Cast<object>().ToList();
