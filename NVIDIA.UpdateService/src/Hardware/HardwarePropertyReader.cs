@@ -176,10 +176,8 @@ namespace NVIDIA.UpdateService.Hardware
             var rawEntry = gpuList
                 .Where(entry => !string.IsNullOrWhiteSpace(entry.Name) && !string.IsNullOrWhiteSpace(entry.Value))
                 .GroupBy(entry => entry.Id)
-                .Select(grouped => new {grouped, id = grouped.First().Id})
-                .Select(p => new {p, valueDict = p.grouped.ToDictionary(x => x.Name, x => x.Value)})
-                .Select(p => new {p, item = new {Id = p.p.id, value = p.valueDict, IsPrimaryGpu = p.valueDict.ContainsKey(PrimaryGpuAttributeKey) && p.valueDict[PrimaryGpuAttributeKey] == "1" }})
-                .Select(p => p.item)
+                .Select(grouped => new {Id = grouped.Key, valueDict = grouped.ToDictionary(x => x.Name, x => x.Value)})
+                .Select(entry => new {entry.Id, value = entry.valueDict, IsPrimaryGpu = entry.valueDict.ContainsKey(PrimaryGpuAttributeKey) && entry.valueDict[PrimaryGpuAttributeKey] == "1" })
                 .ToList();
 
             // Returning here leaves the old caches in place and raises no PropertyRefreshed event.
