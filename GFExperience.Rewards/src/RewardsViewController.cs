@@ -8,6 +8,7 @@ namespace GFExperience.Rewards
     using Flame.Core.Logging;
     using GFExperience.WebService.Campaign;
     using GFExperience.WebService.Location;
+    using GFExperience.Rewards.Views;
     using Microsoft.Practices.Prism;
     using Microsoft.Practices.Prism.Regions;
     using System.Threading.Tasks;
@@ -55,7 +56,7 @@ namespace GFExperience.Rewards
             return _addressRequester.GetPublicIpAddressAsync(GetUniqueId()).Select(x =>
             {
                 if (!IsTaskResultValid(x)) return null;
-                return _targetingRequester.GetEligibilityAsync("GFE_ENABLE_REWARDS",
+                return _targetingRequester.GetEligibilityAsync(Campaigns.GeneralRewards,
                     x.Result, _clientVersion)
                     .Select(t =>
                     {
@@ -70,8 +71,8 @@ namespace GFExperience.Rewards
 
         private Uri BuildNavigationContext(string clientIpAddress)
         {
-            var arg = new UriQuery {{"ClientIpAddress", clientIpAddress}};
-            var viewString = $"RewardsEntryView{arg}";
+            var arg = new UriQuery {{NavigationContextNames.ClientIpAddress, clientIpAddress}};
+            var viewString = $"{ViewNames.RewardsEntryView}{arg}";
             var navigationUri = new Uri(viewString, UriKind.Relative);
             _logger.InfoFormat("Navigation context built to {0}", navigationUri);
 

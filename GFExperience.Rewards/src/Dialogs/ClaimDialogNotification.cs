@@ -1,5 +1,6 @@
 namespace GFExperience.Rewards.Dialogs
 {
+    using GFExperience.Rewards.Views;
     using Touchstone.Infrastructure.Dialogs;
     using Touchstone.Infrastructure.Documents;
 
@@ -11,7 +12,7 @@ namespace GFExperience.Rewards.Dialogs
     {
         public ClaimDialogNotification(IFlowDocumentBuilder documentBuilder,
             MessageBoxButtonType button = MessageBoxButtonType.Ok)
-            : base("ClaimRewardDialogView", documentBuilder, button)
+            : base(ViewNames.ClaimRewardDialogView, documentBuilder, button)
         {
         }
     }

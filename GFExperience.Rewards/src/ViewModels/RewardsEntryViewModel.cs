@@ -14,6 +14,7 @@ using ReactiveUI.Xaml;
 
 using GFExperience.Rewards.Dialogs;
 using GFExperience.Rewards.Models;
+using GFExperience.Rewards.Views;
 using GFExperience.WebService.Parameters;
 using GFExperience.WebService.Response;
 using GFExperience.WebService.Rewards;
@@ -153,7 +154,7 @@ namespace GFExperience.Rewards.ViewModels
         /// </summary>
         public void OnNavigatedTo(NavigationContext navigationContext)
         {
-            var clientIpAddress = navigationContext.Parameters["ClientIpAddress"];
+            var clientIpAddress = navigationContext.Parameters[NavigationContextNames.ClientIpAddress];
             if (!string.IsNullOrWhiteSpace(clientIpAddress))
             {
                 _clientIpAddress = clientIpAddress;
@@ -231,7 +232,7 @@ namespace GFExperience.Rewards.ViewModels
                     _logger.Info("Triggered refresh rewards collection");
                     // Callback only records analytics when navigation reports success; a null
                     // Result is treated as failure.
-                    _regionManager.RequestNavigate("RewardsListPanelRegion", "RewardsListMessagePanelView", result =>
+                    _regionManager.RequestNavigate("RewardsListPanelRegion", ViewNames.RewardsListMessagePanelView, result =>
                                                                                                             {
                                                                                                                 if (result.Result != null && result.Result.Value)
                                                                                                                 {
@@ -260,7 +261,7 @@ namespace GFExperience.Rewards.ViewModels
                 .Subscribe(__ =>
                 {
                     _logger.Info("Found rewards entry refreshed, display lists");
-                    _regionManager.RequestNavigate("RewardsListPanelRegion", "RewardsListPanelView");
+                    _regionManager.RequestNavigate("RewardsListPanelRegion", ViewNames.RewardsListPanelView);
                  });
 
             this.WhenAny(x => x.RewardsEntries, x => x.Value)

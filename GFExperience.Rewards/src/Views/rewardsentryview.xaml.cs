@@ -10,7 +10,7 @@ using System.Windows.Controls.Primitives;
 namespace GFExperience.Rewards.Views
 {
     [PartCreationPolicy(CreationPolicy.Shared)]
-    [ViewExport("RewardsEntryView", RegionName = "RewardsEntryPointRegion")]
+    [ViewExport(ViewNames.RewardsEntryView, RegionName = "RewardsEntryPointRegion")]
     internal partial class RewardsEntryView : UserControl
     {
         private const int IndicatorMarginPadding = 2;

@@ -7,7 +7,7 @@ using Touchstone.Infrastructure.Dialogs.Content;
 
 namespace GFExperience.Rewards.Views.Dialogs
 {
-    [Export("ClaimRewardDialogView")]
+    [Export(ViewNames.ClaimRewardDialogView)]
     [PartCreationPolicy(CreationPolicy.NonShared)]
     internal partial class ClaimRewardDialog : DialogContentViewBase
     {

@@ -5,7 +5,7 @@ using GFExperience.Rewards.ViewModels.Dialogs;
 
 namespace GFExperience.Rewards.Views.Dialogs
 {
-    [Export("TermsDialogView")]
+    [Export(ViewNames.TermsDialogView)]
     [PartCreationPolicy(CreationPolicy.NonShared)]
     internal partial class TermsDialog : DialogContentViewBase
     {

@@ -7,7 +7,7 @@ using GFExperience.Rewards.ViewModels;
 namespace GFExperience.Rewards.Views.Panels
 {
     [PartCreationPolicy(CreationPolicy.Shared)]
-    [ViewExport("RewardsListMessagePanelView", RegionName = "RewardsListPanelRegion")]
+    [ViewExport(ViewNames.RewardsListMessagePanelView, RegionName = "RewardsListPanelRegion")]
     internal partial class RewardsListMessagePanelView : UserControl
     {
         public RewardsListMessagePanelView()

@@ -7,7 +7,7 @@ using GFExperience.Rewards.ViewModels;
 namespace GFExperience.Rewards.Views.Panels
 {
     [PartCreationPolicy(CreationPolicy.Shared)]
-    [ViewExport("RewardsListPanelView", RegionName = "RewardsListPanelRegion")]
+    [ViewExport(ViewNames.RewardsListPanelView, RegionName = "RewardsListPanelRegion")]
     internal partial class RewardsListPanelView : UserControl
     {
         public RewardsListPanelView()
