@@ -54,20 +54,20 @@ namespace GFExperience.Rewards
             RegisterEventHandler();
             // The true flag passed to Then is kept as is; the result sets IsNavigated.
             _controller.NavigateViewAsync().Then(OnNavigationCompleted, true);
-            var comfirmedNavigatedObservable = this.WhenAny(x => x.IsNavigated, x => x.Value);
+            var confirmedNavigatedObservable = this.WhenAny(x => x.IsNavigated, x => x.Value);
             // The list panel opens only when both a GotoRewards request and a successful
             // navigation exist, in either order. CombineLatest waits until both have a value,
             // which WhenAny supplies at once from the current values.
             var openPanelRequestedObservable =
                 this.WhenAny(x => x.OpenListPanelRequested, x => x.Value)
-                    .CombineLatest(comfirmedNavigatedObservable, (openRequested, navigateSucceed) =>
+                    .CombineLatest(confirmedNavigatedObservable, (openRequested, navigateSucceed) =>
                     {
                         if (!openRequested) return false;
                         return navigateSucceed;
                     });
             openPanelRequestedObservable.Subscribe(x => { _entryViewModel.IsListPanelOpened = x; });
             // The claim click is recorded each time IsNavigated turns true, not on false.
-            comfirmedNavigatedObservable.Where(x => x).Subscribe(_ =>
+            confirmedNavigatedObservable.Where(x => x).Subscribe(_ =>
             {
                 _targetedContent.CollectElementClick(ContentType.MonetizationRewardsClaim, null);
             });

@@ -12,7 +12,7 @@ namespace GFExperience.Rewards.Dialogs
         /// T limits the notification type to rewards dialogs; the optional predicate can reshape
         /// fetched content before it is shown.
         /// </summary>
-        OpenDocumentViewerDialogNotification BuildNotification<T>(Uri uri, string fullbackMessage,
+        OpenDocumentViewerDialogNotification BuildNotification<T>(Uri uri, string fallbackMessage,
             Func<string, string> contentPredicate = null, object content = null) where T : RewardsDialogNotificationBase;
         void Navigate(OpenDialogNotification notification, Action<OpenDialogNotification> callback = null);
         string RewardsDocumentationContentPredicate(string source, Regex matchExpression);

@@ -66,11 +66,11 @@ namespace GFExperience.Rewards.Views
                 // Popup placement sizes arrive in device pixels, while layout values are in
                 // device-independent units; the M11 scale converts between them and stays 1.0 when
                 // no composition target is available.
-                var slice = PresentationSource.FromVisual(this);
+                var presentationSource = PresentationSource.FromVisual(this);
                 var dpiFactor = 1.0;
-                if (slice != null && slice.CompositionTarget != null)
+                if (presentationSource != null && presentationSource.CompositionTarget != null)
                 {
-                    dpiFactor = slice.CompositionTarget.TransformToDevice.M11;
+                    dpiFactor = presentationSource.CompositionTarget.TransformToDevice.M11;
                 }
 
                 var horizontalOffset = CalculatePopupPlacementHorizontalOffset(parentTabControl, popupSize, dpiFactor);

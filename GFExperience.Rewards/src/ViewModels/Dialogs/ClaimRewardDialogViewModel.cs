@@ -260,9 +260,9 @@ namespace GFExperience.Rewards.ViewModels.Dialogs
             HttpWebResponse response = null;
             // The WebException may arrive wrapped in an AggregateException from task-based calls;
             // only the first wrapped WebException is inspected.
-            var webExceptions = exception is AggregateException ? (exception as AggregateException).InnerExceptions.FirstOrDefault(x => x is WebException) as WebException : exception as WebException;
-            if (webExceptions != null)
-                response = webExceptions.Response as HttpWebResponse;
+            var webException = exception is AggregateException ? (exception as AggregateException).InnerExceptions.FirstOrDefault(x => x is WebException) as WebException : exception as WebException;
+            if (webException != null)
+                response = webException.Response as HttpWebResponse;
             // A 404 is recorded separately as code-not-found before the general error log.
             if (response != null && response.StatusCode == HttpStatusCode.NotFound)
             {
