@@ -151,7 +151,6 @@ namespace GFExperience.Rewards
                 {
                     _logger.ErrorFormat("Rewards feature initialized, but navigation failed due to {0}", result.Error);
                 }
-                return;
             });
             return true;
         }

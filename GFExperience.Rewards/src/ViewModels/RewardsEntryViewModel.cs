@@ -248,7 +248,7 @@ namespace GFExperience.Rewards.ViewModels
             // 2 New gives a badge of 2.
             _notificationContents =
                 this.WhenAny(x => x.RewardsEntries, x => x.Value)
-                    .Where(x => IsNotificationEnabled && x != null ? x.Any() : false)
+                    .Where(x => IsNotificationEnabled && x != null && x.Any())
                     .Select(x => x.Count(t => t.Persona.Status == PersonaStatus.New))
                     .ToProperty(this, x => x.NotificationContents, 0);
 
@@ -257,7 +257,7 @@ namespace GFExperience.Rewards.ViewModels
             // Only a non-empty list swaps the message panel for the list panel; an empty one
             // leaves the message panel showing the unavailable text.
             this.WhenAny(x => x.RewardsEntries, x => x.Value)
-                .Where(x => x != null ? x.Any() : false)
+                .Where(x => x != null && x.Any())
                 .Subscribe(__ =>
                 {
                     _logger.Info("Found rewards entry refreshed, display lists");
@@ -265,7 +265,7 @@ namespace GFExperience.Rewards.ViewModels
                  });
 
             this.WhenAny(x => x.RewardsEntries, x => x.Value)
-                .Where(x => x != null ? !x.Any() : false)
+                .Where(x => x != null && !x.Any())
                 .Subscribe(_ =>
                 {
                     _logger.Info("Rewards entry refreshed but it does not contains any available entries");

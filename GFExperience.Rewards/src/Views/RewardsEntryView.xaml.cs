@@ -82,12 +82,11 @@ namespace GFExperience.Rewards.Views
                     Y = double.IsNaN(targetSize.Height) ? 0.0 : targetSize.Height,
                 };
 
-                var tmpCustomPlacement = new CustomPopupPlacement(targetPoint, PopupPrimaryAxis.Horizontal);
                 // The arrow is moved after the offset is known so it keeps pointing at the entry
                 // button even though the popup itself shifted left.
                 AdjustPopupIndicatorMargin(horizontalOffset, dpiFactor);
                 
-                return new[] { tmpCustomPlacement };
+                return new[] { new CustomPopupPlacement(targetPoint, PopupPrimaryAxis.Horizontal) };
             }
             catch (Exception e)
             {

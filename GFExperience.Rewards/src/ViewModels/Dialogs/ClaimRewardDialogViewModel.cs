@@ -249,7 +249,7 @@ namespace GFExperience.Rewards.ViewModels.Dialogs
                                           .Select(x => !String.IsNullOrWhiteSpace(x))
                                           .CombineLatest(this.WhenAny(x => x.IsCodeCopiedToClipboard, x => x.Value)
                                                              .Select(x => !x),
-                                                         (isCodeAvail, yetCopied) => !isCodeAvail ? false : yetCopied)
+                                                         (isCodeAvail, notYetCopied) => isCodeAvail && notYetCopied)
                                           .ToCommand();
             _copyToClipboardCommand.ThrownExceptions.Subscribe(_ => _logger.Error("Failed to access clipboard"));
             _copyToClipboardCommand.Subscribe(_ => { _clipboard.Text = ClaimedCode; });
@@ -260,7 +260,7 @@ namespace GFExperience.Rewards.ViewModels.Dialogs
             HttpWebResponse response = null;
             // The WebException may arrive wrapped in an AggregateException from task-based calls;
             // only the first wrapped WebException is inspected.
-            var webException = exception is AggregateException ? (exception as AggregateException).InnerExceptions.FirstOrDefault(x => x is WebException) as WebException : exception as WebException;
+            var webException = exception is AggregateException aggregate ? aggregate.InnerExceptions.OfType<WebException>().FirstOrDefault() : exception as WebException;
             if (webException != null)
                 response = webException.Response as HttpWebResponse;
             // A 404 is recorded separately as code-not-found before the general error log.
