@@ -125,16 +125,16 @@ namespace NVIDIA.Settings.ConfigurationProvider
         {
             // ToList takes a copy first, because the loop removes entries from ReferenceTable and
             // enumerating it live would throw.
-            var reference = this.ReferenceTable.Where(x => x.Targets.Contains(target)).ToList();
-            foreach (var refer in reference)
+            var references = this.ReferenceTable.Where(x => x.Targets.Contains(target)).ToList();
+            foreach (var reference in references)
             {
-                var bind = refer as IPropertyReferenceBind;
+                var bind = reference as IPropertyReferenceBind;
                 // A reference without IPropertyReferenceBind keeps its target and so is never
                 // dropped by the next line.
                 if (bind != null) bind.Remove(target);
                 // A source left with no targets is removed from the table, so it no longer shows
                 // up in lookups.
-                if (!refer.Targets.Any()) this.ReferenceTable.Remove(refer);
+                if (!reference.Targets.Any()) this.ReferenceTable.Remove(reference);
             }
         }
 

@@ -72,10 +72,10 @@ namespace NVIDIA.Settings.ConfigurationProvider.Oem.Configuration
                 .Select(x =>
                     {
                         var valueAttribute = x.Attribute("value");
-                        var types = x.Attribute("type");
+                        var typeAttribute = x.Attribute("type");
                         var setting = x.Attribute("name").Value;
                         var value = valueAttribute == null ? string.Empty : valueAttribute.Value;
-                        var typeValue = types == null ? string.Empty : types.Value;
+                        var typeValue = typeAttribute == null ? string.Empty : typeAttribute.Value;
                         return new { Setting = setting, Value = value, SettingType = typeValue };
                     })
                 .ToDictionary(s => s.Setting, s => new OemConfigValue(s.Value, s.SettingType));

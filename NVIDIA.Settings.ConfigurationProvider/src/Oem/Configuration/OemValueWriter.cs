@@ -50,18 +50,18 @@ namespace NVIDIA.Settings.ConfigurationProvider.Oem.Configuration
                 //always keep user entries as well only if file exists
                 //if there is valid type and key and file exists with same value
                 //should always replace else new entry will be added.
-                IDictionary<string, OemConfigValue> savedFormatter;
+                IDictionary<string, OemConfigValue> savedValues;
                 //read binary config into dictionary
-                var readStatus = this.TryRead(out savedFormatter);
+                var readStatus = this.TryRead(out savedValues);
                 // An unreadable, empty or foreign file holds nothing to keep, so the incoming
                 // values replace it.
                 if (!readStatus)
                 {
-                    savedFormatter = new Dictionary<string, OemConfigValue>();
+                    savedValues = new Dictionary<string, OemConfigValue>();
                 }
 
                 //make sure if it only retains userkeys
-                foreach (var existingEntry in savedFormatter.Where(existingEntry => existingEntry.Value == null && finalValueToWrite.ContainsKey(existingEntry.Key)))
+                foreach (var existingEntry in savedValues.Where(existingEntry => existingEntry.Value == null && finalValueToWrite.ContainsKey(existingEntry.Key)))
                 {
                     // Saved null entries win over incoming ones with the same key.
                     finalValueToWrite[existingEntry.Key] = existingEntry.Value;
@@ -74,7 +74,7 @@ namespace NVIDIA.Settings.ConfigurationProvider.Oem.Configuration
                     //keep the saved value when new values are not forced
                     foreach (
                         var existingValue in
-                            savedFormatter.Where(value => finalValueToWrite.ContainsKey(value.Key)))
+                            savedValues.Where(value => finalValueToWrite.ContainsKey(value.Key)))
                     {
                         finalValueToWrite[existingValue.Key] = existingValue.Value;
                     }
@@ -85,7 +85,7 @@ namespace NVIDIA.Settings.ConfigurationProvider.Oem.Configuration
                 // TryClear deletes the file first to remove any.
                 foreach (
                     var existingValue in
-                        savedFormatter.Where(value => !valueToUpdate.ContainsKey(value.Key)))
+                        savedValues.Where(value => !valueToUpdate.ContainsKey(value.Key)))
                 {
                     finalValueToWrite[existingValue.Key] = existingValue.Value;
                 }
